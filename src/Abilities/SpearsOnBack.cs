@@ -1,5 +1,4 @@
 using System;
-using Nutils;
 using RWCustom;
 using TheGrimm.Hooks;
 using UnityEngine;
