@@ -91,6 +91,7 @@ namespace TheGrimm.Hooks
                     }
                     return apo;
                 });
+                c.Emit(OpCodes.Stloc_S, (byte)5);
             }
             catch (Exception e)
             {

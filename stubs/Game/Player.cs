@@ -235,7 +235,7 @@ public class Player : Creature
     {
         var weapon = (Weapon)grasps[grasp].grabbed;
         ReleaseGrasp(grasp);
-        weapon.firstChunk.HardSetPosition(mainBodyChunk.pos + new Vector2(flipDirection * 10f, 0));
+        weapon.firstChunk.HardSetPosition((bodyChunks[0].pos + bodyChunks[1].pos) / 2f + new Vector2(flipDirection * 10f, 0));
         weapon.Thrown(this, new Vector2(flipDirection, 0));
         room.PlaySound(SoundID.Slugcat_Throw_Spear, mainBodyChunk);
     }

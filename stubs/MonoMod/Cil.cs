@@ -144,8 +144,8 @@ namespace MonoMod.Utils
     /// <summary>A method's body as Mono.Cecil reads it from its assembly file, emitted into a DynamicMethod.</summary>
     public class DynamicMethodDefinition
     {
-        private static readonly Dictionary<string, System.Reflection.Emit.OpCode> opcodes = typeof(System.Reflection.Emit.OpCodes)
-            .GetFields(BindingFlags.Public | BindingFlags.Static).Select(f => (System.Reflection.Emit.OpCode)f.GetValue(null)).ToDictionary(o => o.Name);
+        private static readonly System.Reflection.Emit.OpCode[] opcodes = typeof(System.Reflection.Emit.OpCodes)
+            .GetFields(BindingFlags.Public | BindingFlags.Static).Select(f => (System.Reflection.Emit.OpCode)f.GetValue(null)).ToArray();
 
         public MethodBase Method { get; }
         public MethodDefinition Definition { get; }
@@ -189,9 +189,9 @@ namespace MonoMod.Utils
             {
                 if (labels.TryGetValue(instruction, out var mark)) il.MarkLabel(mark);
                 var operandType = instruction.OpCode.OperandType;
-                string name = instruction.OpCode.Name;
+                var op = opcodes.First(o => o.Value == instruction.OpCode.Value);
                 // Short branches may no longer reach once code is inserted: each is emitted in its long form.
-                var op = opcodes[operandType == OperandType.ShortInlineBrTarget ? name.Substring(0, name.Length - 2) : name];
+                if (operandType == OperandType.ShortInlineBrTarget) op = opcodes.First(o => o.Name == op.Name.Substring(0, op.Name.Length - 2));
                 object operand = instruction.Operand;
                 switch (operand)
                 {

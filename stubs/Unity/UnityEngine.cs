@@ -68,7 +68,7 @@ namespace UnityEngine
     public static class Debug
     {
         public static readonly List<string> lines = new();
-        public static void Log(object message) { lines.Add(message?.ToString()); Console.Error.WriteLine(message); }
+        public static void Log(object message) => lines.Add(message?.ToString());
         public static void LogException(Exception exception) => Log("Exception: " + exception);
     }
 
