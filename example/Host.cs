@@ -177,6 +177,7 @@ namespace Example
                 }
                 if (sprites.Length > 12) parts.Add("death=" + sprites[12].element.name + (sprites[12].isVisible ? " shown" : " hidden"));
             }
+            room.sounds.Clear();
             var log = TakeLog();
             if (log.Count > 0) parts.Add("log=[" + string.Join(" | ", log) + "]");
             return string.Join(" ", parts);

@@ -32,12 +32,12 @@ namespace TheGrimm.Abilities
             // and no crafting is possible. There must also be a spear on the back to draw, or a
             // held spear and a free slot to stash it in.
             if (owner.input[0].pckp && !interactionLocked && !PlayerHooks.CanBeCrafted(owner) && 
-                (!(OccIndex() == -1 || owner.grasps[0]?.grabbed is Spear || owner.grasps[0]?.grabbed is Spear) || (FreeIndex() != -1 && (owner.grasps[1]?.grabbed is Spear || owner.grasps[0]?.grabbed is Spear))))
+                (!(OccIndex() == -1 || owner.grasps[0]?.grabbed is Spear || owner.grasps[1]?.grabbed is Spear) || (FreeIndex() != -1 && (owner.grasps[1]?.grabbed is Spear || owner.grasps[0]?.grabbed is Spear))))
             {
                 counter ++;
                 // Drawing takes priority over stashing once pick-up has been held for more than 20
                 // frames.
-                if (OccIndex() != -1 && !(owner.grasps[0]?.grabbed is Spear) && !(owner.grasps[0]?.grabbed is Spear) && counter > 20)
+                if (OccIndex() != -1 && !(owner.grasps[0]?.grabbed is Spear) && !(owner.grasps[1]?.grabbed is Spear) && counter > 20)
                 {
                     SpearToHand(eu);
                     counter = 0;

@@ -560,7 +560,7 @@ public class PlayerGraphicsModule
         // Standard 2D rotation by the given angle in radians.
         Vector2 v = new(vector.x * (rotation), vector.y * (rotation));
         v.x = (vector.x * Mathf.Cos(rotation)) + (vector.y * Mathf.Sin(rotation));
-        v.y = -v.x * Mathf.Sin(rotation) + (vector.y * Mathf.Cos(rotation));
+        v.y = -vector.x * Mathf.Sin(rotation) + (vector.y * Mathf.Cos(rotation));
         return v;
     }
 }

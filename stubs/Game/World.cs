@@ -150,7 +150,7 @@ public class Room
     public float gravity = 1f, width = 1000f;
     public List<UpdatableAndDeletable> updateList = new();
     public List<PhysicalObject>[] physicalObjects = { new(), new(), new() };
-    /// <summary>The sounds played this tick, by name (nothing is played).</summary>
+    /// <summary>The sounds played, by name (nothing is played); whoever reads them clears them.</summary>
     public List<string> sounds = new();
     public float screenShake;
 
@@ -183,7 +183,6 @@ public class Room
 
     public void Update()
     {
-        sounds.Clear();
         screenShake = 0;
         foreach (var obj in updateList.ToArray())
         {
