@@ -17,11 +17,13 @@ namespace Tests
         }
 
         [Fact]
-        public void AnElectricSpearIsNotCrafted()
+        public void AChargedElectricSpearShocksAndStays()
         {
-            var host = Craft("+electric").Repeat("pckp", 50);
+            var host = Craft("+electric").Until("pckp", h => h.player.stun > 0, 60);
+            Assert.Equal("Spear", host.Hand(0));
+            Assert.True(((Spear)host.player.grasps[0].grabbed).abstractSpear.electric);
             Assert.Equal(2, host.player.FoodInStomach);
-            Assert.All(host.room.physicalObjects[0].OfType<Spear>(), s => Assert.Equal("Spear", s.GetType().Name));
+            Assert.Equal(1, host.Count("ZapFlash"));
         }
 
         [Fact]

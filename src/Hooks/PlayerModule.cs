@@ -240,9 +240,9 @@ namespace TheGrimm.Hooks
             if (self.FoodInStomach > 0)
             {
 				var grasps = self.grasps;
-				// Only a plain spear in the main hand qualifies; explosive, electric and fire
-				// spears do not.
-				if (grasps[0]?.grabbed is Spear spear1 && !spear1.abstractSpear.explosive && !spear1.abstractSpear.electric && spear1 is not FireSpear)
+				// Only a spear in the main hand qualifies; explosive and fire spears do not. An
+				// electric spear qualifies too: a charged one shocks instead of changing.
+				if (grasps[0]?.grabbed is Spear spear1 && !spear1.abstractSpear.explosive && spear1 is not FireSpear)
 				{
 					return true;
 				}
@@ -250,7 +250,7 @@ namespace TheGrimm.Hooks
                 {
 					// A spear held in the second hand counts only when the main hand is empty and
 					// nothing is stored in the stomach.
-					if(grasps[1]?.grabbed is Spear spear && !spear.abstractSpear.explosive && !spear.abstractSpear.electric && spear is not FireSpear)
+					if(grasps[1]?.grabbed is Spear spear && !spear.abstractSpear.explosive && spear is not FireSpear)
                     {
 						return self.objectInStomach == null;
                     }

@@ -37,7 +37,6 @@ public class SlugcatStats
 {
     public class Name : ExtEnum<Name>
     {
-        public static readonly Name White = new("White", true);
         public static readonly Name Rivulet = new("Rivulet", true);
         public Name(string value, bool register = false) : base(value, register) { }
     }
