@@ -86,12 +86,11 @@ namespace Example
             return lines;
         }
 
-        private T Add<T>(AbstractPhysicalObject apo) where T : PhysicalObject
+        private void Add(AbstractPhysicalObject apo)
         {
             room.abstractRoom.AddEntity(apo);
             apo.RealizeInRoom();
             apo.realizedObject.firstChunk.HardSetPosition(player.mainBodyChunk.pos);
-            return (T)apo.realizedObject;
         }
 
         /// <summary>Applies a line's events, then plays one tick with its input. Returns what the line prints.</summary>
@@ -114,9 +113,9 @@ namespace Example
                     case "y=": input.y = int.Parse(value); break;
                     case "food=": player.foodInStomach = int.Parse(value); break;
                     case "gravity=": room.gravity = float.Parse(value, CultureInfo.InvariantCulture); break;
-                    case "+spear": Add<Spear>(new AbstractSpear(world, null, here, game.GetNewID(), false)); break;
-                    case "+electric": Add<Spear>(new AbstractSpear(world, null, here, game.GetNewID(), false, true)); break;
-                    case "+rock": Add<Rock>(new AbstractPhysicalObject(world, AbstractPhysicalObject.AbstractObjectType.Rock, null, here, game.GetNewID())); break;
+                    case "+spear": Add(new AbstractSpear(world, null, here, game.GetNewID(), false)); break;
+                    case "+electric": Add(new AbstractSpear(world, null, here, game.GetNewID(), false, true)); break;
+                    case "+rock": Add(new AbstractPhysicalObject(world, AbstractPhysicalObject.AbstractObjectType.Rock, null, here, game.GetNewID())); break;
                     case "+creature":
                         var abstractCreature = new AbstractCreature(world, here, game.GetNewID());
                         room.abstractRoom.AddEntity(abstractCreature);
