@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Web.Script.Serialization;
 using UnityEngine;
 
 public class FAtlasElement
@@ -43,12 +44,13 @@ public class FAtlasManager
         throw new FileNotFoundException("No atlas file " + file);
     }
 
-    /// <summary>Reads path.txt, whose non-empty lines name the elements of the atlas path.png.</summary>
+    /// <summary>Reads path.txt, the JSON that TexturePacker writes, whose "frames" keys name the elements of the atlas path.png.</summary>
     public FAtlas LoadAtlas(string path)
     {
+        var json = (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject(File.ReadAllText(Resolve(path + ".txt")));
         var names = new List<string>();
-        foreach (var line in File.ReadAllLines(Resolve(path + ".txt")))
-            if (line.Trim().Length > 0) names.Add(line.Trim());
+        foreach (var key in ((Dictionary<string, object>)json["frames"]).Keys)
+            names.Add(Path.ChangeExtension(key, null)); // "x.png" names the element x
         Resolve(path + ".png");
         return Add(new FAtlas { name = path }, names.ToArray());
     }
