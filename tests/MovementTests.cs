@@ -22,6 +22,10 @@ namespace Tests
             host.Until("y=-1", h => h.player.canJump > 0).Play("", "");
             Assert.False(host.Get<bool>("isFlying"));
             Assert.Equal(0.9f, host.player.gravity);
+
+            // The tick that ends flight on landing walks once, no further than a plain slugcat's step.
+            float Step(Host h) => h.Play("x=1").player.bodyChunks[1].vel.x;
+            Assert.True(Step(Airborne().Play("jmp").Until("y=-1", h => h.player.canJump > 0)) < Step(Script.Start("White", "", "", "")));
         }
 
         [Fact]

@@ -332,7 +332,7 @@ public class PlayerGraphicsModule
     #endregion
 
     // 死亡時のアニメーション
-    private int frame = 1;
+    private int frame = -1;
     private int frameCounter;
     private Vector2 effectPos;
     private const int FrameMax = 10;

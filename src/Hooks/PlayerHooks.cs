@@ -283,11 +283,11 @@ static class PlayerHooks
         if (module.isFlying)
         {
             module.flightTime++;
-            // After half of upFlightTime, the gravity target rises by 0.05 per tick; with
-            // upFlightTime 20, at flightTime 14 it is 0.3 + 0.05 * 4 = 0.5.
+            // After half of upFlightTime, the gravity target rises by 0.05 per tick up to normal
+            // gravity; with upFlightTime 20, at flightTime 14 it is 0.3 + 0.05 * 4 = 0.5.
             if (terminalVelocity < normalGravity && module.flightTime >= 0.5f * module.upFlightTime)
             {
-                terminalVelocity += 0.05f * (module.flightTime - 0.5f * module.upFlightTime);
+                terminalVelocity = Mathf.Min(normalGravity, terminalVelocity + 0.05f * (module.flightTime - 0.5f * module.upFlightTime));
 
             }
             self.AerobicIncrease(0.08f);
@@ -398,7 +398,8 @@ static class PlayerHooks
                 }
             }
         }
-        orig(self, eu);
+        else
+            orig(self, eu);
     }
     #endregion
     #endregion

@@ -122,7 +122,7 @@ namespace TheGrimm.Hooks
 			if (player.dangerGrasp != null)
 			{
 				PreventDie();
-				player.dangerGrasp.grabber.ReleaseGrasp(0);
+				player.dangerGrasp.grabber.ReleaseGrasp(player.dangerGrasp.graspUsed);
 				player.dangerGrasp = null;
 			}
 			if (player.room != null)
@@ -384,7 +384,7 @@ namespace TheGrimm.Hooks
 								// Every current holder is made to release the item before the
 								// player grabs it. The snatch callback runs only when holder and
 								// item share a room.
-								for (int m = 0; m < self.pickUpCandidate.grabbedBy.Count; m++)
+								for (int m = self.pickUpCandidate.grabbedBy.Count - 1; m >= 0; m--)
 								{
 									if (self.pickUpCandidate.grabbedBy[m].grabber.room == self.pickUpCandidate.grabbedBy[m].grabbed.room)
 									{

@@ -80,10 +80,10 @@ namespace TheGrimm.Hooks
                     {
                         for (int i = index; i < text.Length; i++)
                         {
-                            // Any later field holding an F sets the flag, and only "1F" means
+                            // A later field "1F" or "0F" sets the flag, and only "1F" means
                             // fire. The entry already exists here because the constructor hooks
                             // added it.
-                            if (text[i].Contains("F") && datas.TryGetValue(spear, out var data))
+                            if ((text[i] == "1F" || text[i] == "0F") && datas.TryGetValue(spear, out var data))
                             {
                                 data.isFire = text[i] == "1F";
                             }
