@@ -22,7 +22,7 @@ namespace TheGrimm.Hooks
             // other overseer keeps its own colour.
             if(self.overseer.PlayerGuide && self.overseer.abstractCreature.world.game.session is StoryGameSession session && session.characterStats.name == Plugin.SlugName)
             {
-                return new Color(1, 0, 0);
+                return Color.red;
             }
             return orig(self);
         }

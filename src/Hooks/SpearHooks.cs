@@ -120,7 +120,7 @@ namespace TheGrimm.Hooks
 
                     if (datas.TryGetValue(spear, out var data))
                     {
-                        text += string.Format(CultureInfo.InvariantCulture, "<oA>{0}F", new object[] { data.isFire ? "1" : "0" });
+                        text += string.Format(CultureInfo.InvariantCulture, "<oA>{0}F", data.isFire ? "1" : "0");
                     }
 
                     return text;
