@@ -92,14 +92,14 @@ namespace TheGrimm.Abilities
                 // These fall back to the body chunks when there are no player graphics. With
                 // graphics, the drawn positions are used, with the top end pulled 20% toward the
                 // head.
-                Vector2 vector = owner.mainBodyChunk.pos;
-                Vector2 vector2 = owner.bodyChunks[1].pos;
+                Vector2 upper = owner.mainBodyChunk.pos;
+                Vector2 lower = owner.bodyChunks[1].pos;
                 if (owner.graphicsModule is PlayerGraphics pg)
                 {
-                    vector = Vector2.Lerp(pg.drawPositions[0, 0], pg.head.pos, 0.2f);
-                    vector2 = pg.drawPositions[1, 0];
+                    upper = Vector2.Lerp(pg.drawPositions[0, 0], pg.head.pos, 0.2f);
+                    lower = pg.drawPositions[1, 0];
                 }
-                Vector2 vector3 = Custom.DirVec(vector2, vector);
+                Vector2 direction = Custom.DirVec(lower, upper);
                 if(owner.Consious && owner.bodyMode != Player.BodyModeIndex.ZeroG && owner.EffectiveRoomGravity > 0f)
                 {
                     if (owner.bodyMode == Player.BodyModeIndex.Default && owner.animation == Player.AnimationIndex.None && owner.standing && owner.bodyChunks[1].pos.y < owner.bodyChunks[0].pos.y - 6f)
@@ -112,48 +112,48 @@ namespace TheGrimm.Abilities
                     }
                     else
                     {
-                        this.flip = Custom.LerpAndTick(this.flip, (float)owner.flipDirection * Mathf.Abs(vector3.x), 0.15f, 0.16666667f);
+                        this.flip = Custom.LerpAndTick(this.flip, owner.flipDirection * Mathf.Abs(direction.x), 0.15f, 0.16666667f);
                     }
                     if (this.counter > 12 && !this.interactionLocked && owner.input[0].x != 0 && owner.standing)
                     {
-                        float num = 0f;
-                        for (int i2 = 0; i2 < owner.grasps.Length; i2++)
+                        float spinDirection = 0f;
+                        for (int hand = 0; hand < owner.grasps.Length; hand++)
                         {
-                            if (owner.grasps[i2] == null)
+                            if (owner.grasps[hand] == null)
                             {
-                                num = ((i2 == 0) ? -1f : 1f);
+                                spinDirection = ((hand == 0) ? -1f : 1f);
                                 break;
                             }
                         }
                         // While pick-up is held past 12 frames with a direction pressed, the spear
-                        // spins with the counter. At counter 16 with num of 1 it is turned 180
-                        // degrees from the body axis. num is -1 when the first hand is empty and 1
-                        // when only the second is, so the spin direction depends on which hand is
-                        // free.
-                        spears[i].setRotation = new Vector2?(Custom.DegToVec(Custom.AimFromOneVectorToAnother(vector2, vector) + Custom.LerpMap((float)this.counter, 12f, 20f, 0f, 360f * num)));
+                        // spins with the counter. At counter 16 with spinDirection of 1 it is turned
+                        // 180 degrees from the body axis. spinDirection is -1 when the first hand is
+                        // empty and 1 when only the second is, so the spin direction depends on which
+                        // hand is free.
+                        spears[i].setRotation = Custom.DegToVec(Custom.AimFromOneVectorToAnother(lower, upper) + Custom.LerpMap(this.counter, 12f, 20f, 0f, 360f * spinDirection));
                     }
                     else
                     {
-                        spears[i].setRotation = new Vector2?((vector3 - Custom.PerpendicularVector(vector3) * 0.9f * (1f - Mathf.Abs(this.flip))).normalized);
+                        spears[i].setRotation = (direction - Custom.PerpendicularVector(direction) * 0.9f * (1f - Mathf.Abs(this.flip))).normalized;
                     }
                     // Draws the spear over the body only when the body points downward and the
                     // player is not climbing a beam.
-                    spears[i].ChangeOverlap(vector3.y < -0.1f && owner.bodyMode != Player.BodyModeIndex.ClimbingOnBeam);
+                    spears[i].ChangeOverlap(direction.y < -0.1f && owner.bodyMode != Player.BodyModeIndex.ClimbingOnBeam);
                 }
                 else
                 {
                     this.flip = Custom.LerpAndTick(this.flip, 0f, 0.15f, 0.14285715f);
-                    spears[i].setRotation = new Vector2?(vector3 - Custom.PerpendicularVector(vector3) * 0.9f);
+                    spears[i].setRotation = direction - Custom.PerpendicularVector(direction) * 0.9f;
                     spears[i].ChangeOverlap(false);
                 }
-                float num2 = Mathf.Abs(Mathf.Clamp(Custom.AimFromOneVectorToAnother(new Vector2(0f, 0f), (vector - vector2).normalized), -22.5f, 22.5f));
+                float tilt = Mathf.Abs(Mathf.Clamp(Custom.AimFromOneVectorToAnother(new Vector2(0f, 0f), (upper - lower).normalized), -22.5f, 22.5f));
                 // Places the spear 60% of the way from the lower body chunk toward the upper one,
                 // pushed sideways by flip; the sideways push fades to zero as the body tilts to
                 // 22.5 degrees. The two slots differ by half a unit (7.25 against 7.75) so the
                 // spears do not draw exactly on top of each other.
-                spears[i].firstChunk.MoveFromOutsideMyUpdate(eu, Vector2.Lerp(vector2, vector, 0.6f) -
-                                                                     Custom.PerpendicularVector(vector2, vector) * (7.5f + ( i  == 0 ? -0.25f : 0.25f)) * 
-                                                                     this.flip * Mathf.InverseLerp(22.5f, 0f, num2));
+                spears[i].firstChunk.MoveFromOutsideMyUpdate(eu, Vector2.Lerp(lower, upper, 0.6f) -
+                                                                     Custom.PerpendicularVector(lower, upper) * (7.5f + ( i  == 0 ? -0.25f : 0.25f)) * 
+                                                                     this.flip * Mathf.InverseLerp(22.5f, 0f, tilt));
                 // Matching the body velocity and zeroing spin keeps the spear from drifting or
                 // tumbling between frames.
                 spears[i].firstChunk.vel = owner.mainBodyChunk.vel;
@@ -162,8 +162,8 @@ namespace TheGrimm.Abilities
         }
         public void SpearToHand(bool eu)
         {
-            int num = OccIndex();
-            if (num == -1)
+            int slot = OccIndex();
+            if (slot == -1)
                 return;
             for (int j = 0; j < 2; j++)
             {
@@ -174,54 +174,54 @@ namespace TheGrimm.Abilities
                     return;
                 }
             }
-            int num2 = -1;
+            int hand = -1;
             // Picks the lowest empty hand. If both hands are full, nothing happens.
-            for (int l = 0; l < 2 && num2 == -1; l++)
+            for (int l = 0; l < 2 && hand == -1; l++)
             {
                 if (owner.grasps[l] == null)
                 {
-                    num2 = l;
+                    hand = l;
                 }
             }
-            if (num2 != -1)
+            if (hand != -1)
             {
                 if (owner.graphicsModule is PlayerGraphics pg)
-                    spears[num].firstChunk.MoveFromOutsideMyUpdate(eu, pg.hands[num2].pos);
-                owner.SlugcatGrab(spears[num], num2);
-                spears[num] = null;
+                    spears[slot].firstChunk.MoveFromOutsideMyUpdate(eu, pg.hands[hand].pos);
+                owner.SlugcatGrab(spears[slot], hand);
+                spears[slot] = null;
                 interactionLocked = true;
                 owner.noPickUpOnRelease = 20;
                 owner.room.PlaySound(SoundID.Slugcat_Pick_Up_Spear, owner.mainBodyChunk);
-                if (abstractSticks[num] != null)
+                if (abstractSticks[slot] != null)
                 {
-                    abstractSticks[num].Deactivate();
-                    abstractSticks[num] = null;
+                    abstractSticks[slot].Deactivate();
+                    abstractSticks[slot] = null;
                 }
             }
         }
-        public void SpearToBack(Spear spr)
+        public void SpearToBack(Spear spear)
         {
-            int num = FreeIndex();
-            if (num == -1)
+            int slot = FreeIndex();
+            if (slot == -1)
                 return;
             for (int j = 0; j < 2; j++)
             {
-                if (owner.grasps[j] != null && owner.grasps[j].grabbed == spr)
+                if (owner.grasps[j] != null && owner.grasps[j].grabbed == spear)
                 {
                     owner.ReleaseGrasp(j);
                     break;
                 }
             }
-            spears[num] = spr;
-            spears[num].ChangeMode(Weapon.Mode.OnBack);
+            spears[slot] = spear;
+            spears[slot].ChangeMode(Weapon.Mode.OnBack);
             interactionLocked = true;
             owner.noPickUpOnRelease = 20;
             owner.room.PlaySound(SoundID.Slugcat_Stash_Spear_On_Back, owner.mainBodyChunk);
-            if (abstractSticks[num] != null)
-                abstractSticks[num].Deactivate();
+            if (abstractSticks[slot] != null)
+                abstractSticks[slot].Deactivate();
             // Links the stored spear to the player's abstract object, replacing any earlier link
             // in that slot.
-            abstractSticks[num] = new Player.AbstractOnBackStick(owner.abstractPhysicalObject, spr.abstractPhysicalObject);
+            abstractSticks[slot] = new Player.AbstractOnBackStick(owner.abstractPhysicalObject, spear.abstractPhysicalObject);
         }
         /// <summary>
         /// Returns the lowest empty back slot, or -1 when both are filled.
