@@ -215,7 +215,7 @@ namespace TheGrimm.Hooks
 				// the player is in a room.
 				self.room.AddObject(new Explosion(self.room, self, self.DangerPos, 10, 200f, 6.2f, 2f, 280f, 0f, self, 0.7f, 0f, 1f));
 				self.room.AddObject(new Explosion.ExplosionLight(self.DangerPos, 280f, 1f, 7, Color.red));
-				self.room.AddObject(new Explosion.ExplosionLight(self.DangerPos, 230f, 1f, 3, new Color(1f, 1f, 1f)));
+				self.room.AddObject(new Explosion.ExplosionLight(self.DangerPos, 230f, 1f, 3, Color.white));
 				self.room.AddObject(new ExplosionSpikes(self.room, self.DangerPos, 14, 30f, 9f, 7f, 170f, Color.red));
 				self.room.AddObject(new ShockWave(self.DangerPos, 330f, 0.045f, 5, false));
 				self.room.ScreenMovement(self.DangerPos, default, 1.3f);
@@ -291,13 +291,13 @@ namespace TheGrimm.Hooks
 						self.ReleaseGrasp(i);
 						spear.realizedObject.RemoveFromRoom();
 						self.room.abstractRoom.RemoveEntity(apo);
-						AbstractSpear spear2 = new(self.room.world, null, self.abstractCreature.pos, self.room.game.GetNewID(), false, false);
-						spear2.SetFire();
-						self.room.abstractRoom.AddEntity(spear2);
-						spear2.RealizeInRoom();
+						AbstractSpear fireSpear = new(self.room.world, null, self.abstractCreature.pos, self.room.game.GetNewID(), false, false);
+						fireSpear.SetFire();
+						self.room.abstractRoom.AddEntity(fireSpear);
+						fireSpear.RealizeInRoom();
 						if (self.FreeHand() != -1)
 						{
-							self.SlugcatGrab(spear2.realizedObject, self.FreeHand());
+							self.SlugcatGrab(fireSpear.realizedObject, self.FreeHand());
 						}
 						// One food point pays for the change.
 						self.SubtractFood(1);
@@ -331,7 +331,7 @@ namespace TheGrimm.Hooks
 			}
 			else
             {
-				if (self.CanPutSlugToBack && self.pickUpCandidate is Player player && (!player.dead || self.CanIPutDeadSlugOnBack(player as Player)) && (((self.grasps[0] != null && ((int)self.Grabability(self.grasps[0].grabbed) > 2 || self.grasps[0].grabbed is Player)) || (self.grasps[1] != null && ((int)self.Grabability(self.grasps[1].grabbed) > 2 || self.grasps[1].grabbed is Player))) && (self.grasps[0] == null || self.grasps[1] == null) || self.bodyMode == Player.BodyModeIndex.Crawl))
+				if (self.CanPutSlugToBack && self.pickUpCandidate is Player player && (!player.dead || self.CanIPutDeadSlugOnBack(player)) && (((self.grasps[0] != null && (self.Grabability(self.grasps[0].grabbed) > Player.ObjectGrabability.BigOneHand || self.grasps[0].grabbed is Player)) || (self.grasps[1] != null && (self.Grabability(self.grasps[1].grabbed) > Player.ObjectGrabability.BigOneHand || self.grasps[1].grabbed is Player))) && (self.grasps[0] == null || self.grasps[1] == null) || self.bodyMode == Player.BodyModeIndex.Crawl))
 				{
 					Plugin.Log("slugpup/player straight to back");
 					self.room.PlaySound(SoundID.Slugcat_Switch_Hands_Init, self.mainBodyChunk);
@@ -339,18 +339,18 @@ namespace TheGrimm.Hooks
 				}
                 else
                 {
-					// num counts free hands (0 to 2), so num < 4 is always true. Any two-handed
+					// freeHands runs from 0 to 2, so freeHands < 4 is always true. Any two-handed
 					// candidate therefore empties both hands.
-					int num = 0;
+					int freeHands = 0;
 
 					for (int i = 0; i < 2; i++)
 					{
 						if (self.grasps[i] == null)
 						{
-							num++;
+							freeHands++;
 						}
 					}
-					if (self.Grabability(self.pickUpCandidate) == Player.ObjectGrabability.TwoHands && num < 4)
+					if (self.Grabability(self.pickUpCandidate) == Player.ObjectGrabability.TwoHands && freeHands < 4)
 					{
 						for (int j = 0; j < 2; j++)
 						{
@@ -360,7 +360,7 @@ namespace TheGrimm.Hooks
 							}
 						}
 					}
-					else if (num == 0)
+					else if (freeHands == 0)
 					{
 						for (int k = 0; k < 2; k++)
 						{
@@ -424,7 +424,7 @@ namespace TheGrimm.Hooks
         {
 			if (!playerRef.TryGetTarget(out Player self)) return null;
 			PhysicalObject physicalObject = null;
-			float num = float.MaxValue;
+			float bestScore = float.MaxValue;
 			for (int i = 0; i < self.room.physicalObjects.Length; i++)
 			{
 				for (int j = 0; j < self.room.physicalObjects[i].Count; j++)
@@ -434,21 +434,21 @@ namespace TheGrimm.Hooks
 					// in line of sight. Items forbidden to the player are skipped.
 					if ((playerCarryableItem == null || playerCarryableItem.forbiddenToPlayer < 1) && Custom.DistLess(self.bodyChunks[0].pos, self.room.physicalObjects[i][j].bodyChunks[0].pos, self.room.physicalObjects[i][j].bodyChunks[0].rad + 40f) && (Custom.DistLess(self.bodyChunks[0].pos, self.room.physicalObjects[i][j].bodyChunks[0].pos, self.room.physicalObjects[i][j].bodyChunks[0].rad + 20f) || self.room.VisualContact(self.bodyChunks[0].pos, self.room.physicalObjects[i][j].bodyChunks[0].pos)) && self.CanIPickThisUp(self.room.physicalObjects[i][j]))
 					{
-						float num2 = Vector2.Distance(self.bodyChunks[0].pos, self.room.physicalObjects[i][j].bodyChunks[0].pos);
+						float score = Vector2.Distance(self.bodyChunks[0].pos, self.room.physicalObjects[i][j].bodyChunks[0].pos);
 						if (self.room.physicalObjects[i][j] is Spear)
 						{
 							// Lower scores win. Spears get favorSpears taken off, and items on the
 							// side the player faces get a 10 bonus.
-							num2 -= favorSpears;
+							score -= favorSpears;
 						}
 						if (self.room.physicalObjects[i][j].bodyChunks[0].pos.x < self.bodyChunks[0].pos.x == self.flipDirection < 0)
 						{
-							num2 -= 10f;
+							score -= 10f;
 						}
-						if (num2 < num)
+						if (score < bestScore)
 						{
 							physicalObject = self.room.physicalObjects[i][j];
-							num = num2;
+							bestScore = score;
 						}
 					}
 				}
