@@ -129,15 +129,15 @@ public class PlayerGraphicsModule
         }
 
         // 体の回転
-        Vector2 pos = Vector2.Lerp(playerGraphics.player.bodyChunks[0].lastPos, playerGraphics.player.bodyChunks[0].pos, timeStacker);
-        Vector2 lastPos = Vector2.Lerp(playerGraphics.player.bodyChunks[1].lastPos, playerGraphics.player.bodyChunks[1].pos, timeStacker);
+        Vector2 frontPos = Vector2.Lerp(playerGraphics.player.bodyChunks[0].lastPos, playerGraphics.player.bodyChunks[0].pos, timeStacker);
+        Vector2 rearPos = Vector2.Lerp(playerGraphics.player.bodyChunks[1].lastPos, playerGraphics.player.bodyChunks[1].pos, timeStacker);
         // Points from the rear body chunk to the front one, scaled to wingWidth (20).
-        Vector2 dif = wingWidth * (pos - lastPos).normalized;
+        Vector2 dif = wingWidth * (frontPos - rearPos).normalized;
         // Atan2(x, y) measures from straight up: 0 when upright, positive when the front leans
         // toward +x.
         float bodyRotation = Mathf.Atan2(dif.x, dif.y);
         // Lifts wing vertex 0 by 3 units in both draw branches.
-        float val = 3f; // 起動時のジャンプを補正する値を高くしました、飛行になれば関係なくなります
+        float wingLift = 3f; // 起動時のジャンプを補正する値を高くしました、飛行になれば関係なくなります
         
         if (playerModule.isFlying)
         {
@@ -217,10 +217,10 @@ public class PlayerGraphicsModule
                 TriangleMesh wing = sLeaser.sprites[playerModule.WingSprite(i)] as TriangleMesh;
 
                 // 後々の計算で使う関係上体の中心に関する点から動かすことは変えちゃだめ
-                wing.MoveVertice(0, sLeaser.sprites[0].GetPosition() + val * Vector2.up);
+                wing.MoveVertice(0, sLeaser.sprites[0].GetPosition() + wingLift * Vector2.up);
                 // Vertex 0 is placed first and every other vertex is built from it, so the order
                 // of these moves matters.
-                wing.MoveVertice(5, Vector2.Lerp(wing.vertices[0], wing.vertices[0] - dif + val * Vector2.up, angle2));
+                wing.MoveVertice(5, Vector2.Lerp(wing.vertices[0], wing.vertices[0] - dif + wingLift * Vector2.up, angle2));
                 wing.MoveVertice(1, wing.vertices[0] + 1.2f * innerWing);
                 wing.MoveVertice(2, wing.vertices[1] + 0.8f * outerWing);
                 wing.MoveVertice(4, Vector2.Lerp(wing.vertices[1], wing.vertices[5] + outerWing, angle2));
@@ -251,10 +251,10 @@ public class PlayerGraphicsModule
                 TriangleMesh wing = sLeaser.sprites[playerModule.WingSprite(i)] as TriangleMesh;
 
                 // 後々の計算で使う関係上体の中心に関する点から動かすことは変えちゃだめ
-                wing.MoveVertice(0, sLeaser.sprites[0].GetPosition() + val * Vector2.up);
+                wing.MoveVertice(0, sLeaser.sprites[0].GetPosition() + wingLift * Vector2.up);
                 // The angle doubles as the lerp factor. At 0 every vertex collapses onto vertex 0,
                 // which makes the wing invisible.
-                wing.MoveVertice(5, Vector2.Lerp(wing.vertices[0], wing.vertices[0] - dif + val * Vector2.up, angle));
+                wing.MoveVertice(5, Vector2.Lerp(wing.vertices[0], wing.vertices[0] - dif + wingLift * Vector2.up, angle));
                 wing.MoveVertice(1, Vector2.Lerp(wing.vertices[0], wing.vertices[0] + 1.2f * innerWing, angle));
                 wing.MoveVertice(2, Vector2.Lerp(wing.vertices[0], wing.vertices[1] + 0.8f * outerWing, angle));
                 wing.MoveVertice(4, Vector2.Lerp(wing.vertices[0], wing.vertices[5] + outerWing, angle));
@@ -427,16 +427,16 @@ public class PlayerGraphicsModule
         }
     }
 
-    public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner)
+    public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContainer)
     {
         // startIndex stays int.MaxValue until InitSprites runs, so nothing is added before the
         // extra sprites exist.
         if (sLeaser.sprites.Length > startIndex)
         {
-            newContatiner ??= rCam.ReturnFContainer("Midground");
+            newContainer ??= rCam.ReturnFContainer("Midground");
             for (int i = startIndex; i < sLeaser.sprites.Length; i++)
             {
-                newContatiner.AddChild(sLeaser.sprites[i]);
+                newContainer.AddChild(sLeaser.sprites[i]);
             }
         }
     }
@@ -454,10 +454,10 @@ public class PlayerGraphicsModule
     
 
     // 翼の動きを定義 角度計算など
-    public static void WingAnimation(PlayerModule player, Vector2 dif, float bodyRotation, float innerRotation, float outerRotation, int i)
+    public static void WingAnimation(PlayerModule playerModule, Vector2 dif, float bodyRotation, float innerRotation, float outerRotation, int i)
     {
         // 翼の横の角度の算出
-        if (!player.isFlying)
+        if (!playerModule.isFlying)
         {
             // 真後ろ付けの勇者
             outerRotation = Mathf.Lerp(outerRotation, outerRotation + (bodyRotation / 3), Mathf.Abs(1 - Mathf.Cos(bodyRotation)));
@@ -474,15 +474,15 @@ public class PlayerGraphicsModule
         innerRotation = Mathf.Atan2(innerWing.x, innerWing.y);
         // As the body tilts, part of the reflection is blended back in. This folds the inner wing
         // fully and the outer wing halfway.
-        float num3 = Mathf.Lerp(0, innerRotation, 2 * Mathf.Abs(Mathf.Sin(bodyRotation)));
-        float val = Mathf.Lerp(1, 0, Mathf.Cos(num3));
-        innerWing = Vector2.Lerp(innerWing, (2 * Vector2.Dot(innerWing, dif.normalized) * dif.normalized) - innerWing, val);
-        outerWing = Vector2.Lerp(outerWing, (2 * Vector2.Dot(outerWing, dif.normalized) * dif.normalized) - outerWing, 0.5f * val);
+        float tiltedRotation = Mathf.Lerp(0, innerRotation, 2 * Mathf.Abs(Mathf.Sin(bodyRotation)));
+        float fold = Mathf.Lerp(1, 0, Mathf.Cos(tiltedRotation));
+        innerWing = Vector2.Lerp(innerWing, (2 * Vector2.Dot(innerWing, dif.normalized) * dif.normalized) - innerWing, fold);
+        outerWing = Vector2.Lerp(outerWing, (2 * Vector2.Dot(outerWing, dif.normalized) * dif.normalized) - outerWing, 0.5f * fold);
 
         // 上下方向をYに
         innerWing = VectorRotation(innerWing, -bodyRotation / 2);
         outerWing = VectorRotation(outerWing, -bodyRotation / 2);
-        if (player.isFlying)
+        if (playerModule.isFlying)
         {
             // In flight, a sideways body pulls the outer bone onto the inner one.
             outerWing = Vector2.Lerp(outerWing, innerWing, Mathf.Abs(Mathf.Sin(bodyRotation)));
@@ -501,43 +501,43 @@ public class PlayerGraphicsModule
     /// Picks the draw order of the wings against sprite 9 and the body from the rotation. The ±1.6
     /// rad bounds are about 92° and the ±0.3 rad bounds about 17°.
     /// </summary>
-    public static void WingLevel(PlayerModule player, RoomCamera.SpriteLeaser sLeaser, float bodyRotation)
+    public static void WingLevel(PlayerModule playerModule, RoomCamera.SpriteLeaser sLeaser, float bodyRotation)
     {
         // 体の傾きによって重なる順番を決定
         // 前を向いている時は
         if (bodyRotation < -1.6)
         {
-            sLeaser.sprites[player.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[9]); // 杖
-            sLeaser.sprites[player.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[player.WingSprite(1)]);
+            sLeaser.sprites[playerModule.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[9]); // 杖
+            sLeaser.sprites[playerModule.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[playerModule.WingSprite(1)]);
             for (int i = 0; i < 2; i++)
             {
-                sLeaser.sprites[player.WingSprite(i)].MoveInFrontOfOtherNode(sLeaser.sprites[9]); // 杖
-                sLeaser.sprites[player.WingSprite(i)].MoveInFrontOfOtherNode(sLeaser.sprites[player.WingSprite(i)]);
+                sLeaser.sprites[playerModule.WingSprite(i)].MoveInFrontOfOtherNode(sLeaser.sprites[9]); // 杖
+                sLeaser.sprites[playerModule.WingSprite(i)].MoveInFrontOfOtherNode(sLeaser.sprites[playerModule.WingSprite(i)]);
             }
         }
         else if (bodyRotation > 1.6)
         {
-            sLeaser.sprites[player.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[9]); // 杖
-            sLeaser.sprites[player.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[player.WingSprite(1)]);
+            sLeaser.sprites[playerModule.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[9]); // 杖
+            sLeaser.sprites[playerModule.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[playerModule.WingSprite(1)]);
             for (int i = 0; i < 2; i++)
             {
-                sLeaser.sprites[player.WingSprite(i)].MoveInFrontOfOtherNode(sLeaser.sprites[9]); // 杖
-                sLeaser.sprites[player.WingSprite(i)].MoveInFrontOfOtherNode(sLeaser.sprites[player.WingSprite(i)]);
+                sLeaser.sprites[playerModule.WingSprite(i)].MoveInFrontOfOtherNode(sLeaser.sprites[9]); // 杖
+                sLeaser.sprites[playerModule.WingSprite(i)].MoveInFrontOfOtherNode(sLeaser.sprites[playerModule.WingSprite(i)]);
             }
         }
         // 右を向いている時は
         else if (bodyRotation < -0.3)
         {
-            sLeaser.sprites[player.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[9]);
-            sLeaser.sprites[player.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[player.WingSprite(1)]);
-            sLeaser.sprites[player.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[player.WingSprite(1)]);
+            sLeaser.sprites[playerModule.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[9]);
+            sLeaser.sprites[playerModule.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[playerModule.WingSprite(1)]);
+            sLeaser.sprites[playerModule.WingSprite(1)].MoveInFrontOfOtherNode(sLeaser.sprites[playerModule.WingSprite(1)]);
         }
         // 左を向いている時は
         else if (bodyRotation > 0.3)
         {
-            sLeaser.sprites[player.WingSprite(0)].MoveInFrontOfOtherNode(sLeaser.sprites[9]);
-            sLeaser.sprites[player.WingSprite(0)].MoveInFrontOfOtherNode(sLeaser.sprites[player.WingSprite(0)]);
-            sLeaser.sprites[player.WingSprite(0)].MoveInFrontOfOtherNode(sLeaser.sprites[player.WingSprite(0)]);
+            sLeaser.sprites[playerModule.WingSprite(0)].MoveInFrontOfOtherNode(sLeaser.sprites[9]);
+            sLeaser.sprites[playerModule.WingSprite(0)].MoveInFrontOfOtherNode(sLeaser.sprites[playerModule.WingSprite(0)]);
+            sLeaser.sprites[playerModule.WingSprite(0)].MoveInFrontOfOtherNode(sLeaser.sprites[playerModule.WingSprite(0)]);
         }
         // 左右を向いている時は
         else
@@ -547,7 +547,7 @@ public class PlayerGraphicsModule
                 for (int j = 0; j < 3; j++)
                 {
                     // When near upright, both wings go behind body sprite 0.
-                    sLeaser.sprites[player.WingSprite(i)].MoveBehindOtherNode(sLeaser.sprites[0]);
+                    sLeaser.sprites[playerModule.WingSprite(i)].MoveBehindOtherNode(sLeaser.sprites[0]);
                 }
             }
         }
@@ -558,7 +558,7 @@ public class PlayerGraphicsModule
     public static Vector2 VectorRotation(Vector2 vector, float rotation)
     {
         // Standard 2D rotation by the given angle in radians.
-        Vector2 v = new(vector.x * (rotation), vector.y * (rotation));
+        Vector2 v = default;
         v.x = (vector.x * Mathf.Cos(rotation)) + (vector.y * Mathf.Sin(rotation));
         v.y = -vector.x * Mathf.Sin(rotation) + (vector.y * Mathf.Cos(rotation));
         return v;
