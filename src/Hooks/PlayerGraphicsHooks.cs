@@ -43,11 +43,11 @@ static class PlayerGraphicsHooks
             module.DrawSprites(sLeaser, rCam, timeStacker, camPos);
     }
 
-    private static void PlayerGraphics_AddToContainer(On.PlayerGraphics.orig_AddToContainer orig, PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner)
+    private static void PlayerGraphics_AddToContainer(On.PlayerGraphics.orig_AddToContainer orig, PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContainer)
     {
-        orig(self, sLeaser, rCam, newContatiner);
+        orig(self, sLeaser, rCam, newContainer);
         if (modules.TryGetValue(self, out var module))
-            module.AddToContainer(sLeaser, rCam, newContatiner);
+            module.AddToContainer(sLeaser, rCam, newContainer);
     }
 
     private static void PlayerGraphics_Update(On.PlayerGraphics.orig_Update orig, PlayerGraphics self)

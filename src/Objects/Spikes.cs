@@ -60,8 +60,8 @@ public class Spikes : UpdatableAndDeletable, IDrawable
         sLeaser.sprites[0].scale = Height;
     }
 
-    public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner)
+    public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContainer)
     {
-        (newContatiner ?? rCam.ReturnFContainer("Midground")).AddChild(sLeaser.sprites[0]);
+        (newContainer ?? rCam.ReturnFContainer("Midground")).AddChild(sLeaser.sprites[0]);
     }
 }

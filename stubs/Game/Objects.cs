@@ -193,7 +193,7 @@ public class GraphicsModule : IDrawable
     public virtual void Update() { }
     public virtual void InitiateSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam) => sLeaser.sprites = new FSprite[0];
     public virtual void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos) { }
-    public virtual void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner) { }
+    public virtual void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContainer) { }
 
     public void BringSpritesToFront()
     {
@@ -299,8 +299,8 @@ public class Weapon : PlayerCarryableItem, IDrawable
         sLeaser.sprites[0].color = color;
     }
 
-    public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner) =>
-        (newContatiner ?? rCam.ReturnFContainer("Items")).AddChild(sLeaser.sprites[0]);
+    public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContainer) =>
+        (newContainer ?? rCam.ReturnFContainer("Items")).AddChild(sLeaser.sprites[0]);
 }
 
 public class Spear : Weapon

@@ -373,11 +373,11 @@ public class PlayerGraphics : GraphicsModule
         AddToContainer(sLeaser, rCam, null);
     }
 
-    public override void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner)
+    public override void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContainer)
     {
-        newContatiner ??= rCam.ReturnFContainer("Midground");
+        newContainer ??= rCam.ReturnFContainer("Midground");
         foreach (var sprite in sLeaser.sprites)
-            newContatiner.AddChild(sprite);
+            newContainer.AddChild(sprite);
     }
 
     public override void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)

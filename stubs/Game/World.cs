@@ -211,7 +211,7 @@ public interface IDrawable
 {
     void InitiateSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam);
     void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos);
-    void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner);
+    void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContainer);
 }
 
 /// <summary>Keeps a sprite leaser for each drawable thing in its room and draws them each tick.</summary>

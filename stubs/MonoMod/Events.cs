@@ -74,8 +74,8 @@ namespace On
         public delegate void orig_DrawSprites(global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos);
         public delegate void hook_DrawSprites(orig_DrawSprites orig, global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos);
         public static event hook_DrawSprites DrawSprites { add => HookEndpoint.On<global::PlayerGraphics>("DrawSprites", value); remove => HookEndpoint.Off<global::PlayerGraphics>("DrawSprites", value); }
-        public delegate void orig_AddToContainer(global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner);
-        public delegate void hook_AddToContainer(orig_AddToContainer orig, global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner);
+        public delegate void orig_AddToContainer(global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContainer);
+        public delegate void hook_AddToContainer(orig_AddToContainer orig, global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContainer);
         public static event hook_AddToContainer AddToContainer { add => HookEndpoint.On<global::PlayerGraphics>("AddToContainer", value); remove => HookEndpoint.Off<global::PlayerGraphics>("AddToContainer", value); }
         public delegate void orig_Update(global::PlayerGraphics self);
         public delegate void hook_Update(orig_Update orig, global::PlayerGraphics self);
